@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AuroraModFix;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
@@ -10,7 +9,6 @@ using HarmonyLib;
 using JetBrains.Annotations;
 using ServerSync;
 using UnityEngine;
-using UnityEngine.Rendering;
 using Debug = System.Diagnostics.Debug;
 
 namespace DragonRiders
@@ -33,6 +31,36 @@ namespace DragonRiders
             peer.m_rpc.Invoke("DragonRiders_VersionCheck", new object[] { zpackage });
         }
 	} 
+
+	public static class RpcHandlers
+	{
+		/// <summary>
+		/// The peers whose version matched this server's.
+		/// </summary>
+		public static readonly List<ZRpc> ValidatedPeers = new();
+
+		/// <summary>
+		/// Receives the other side's version. A mismatch is kept in ConnectionError for the main menu; a server also
+		/// tells the client it has the wrong version instead of validating it.
+		/// </summary>
+		public static void RPC_DragonRiders_Version(ZRpc rpc, ZPackage pkg)
+		{
+			string version = pkg.ReadString();
+			DragonRidersPlugin.DragonRidersLogger.LogInfo($"Version check, local: {DragonRidersPlugin.ModVersion}, remote: {version}");
+			if (version != DragonRidersPlugin.ModVersion)
+			{
+				DragonRidersPlugin.ConnectionError = $"{DragonRidersPlugin.ModName} Installed: {DragonRidersPlugin.ModVersion}\n Needed: {version}";
+				if (!ZNet.instance.IsServer()) return;
+				DragonRidersPlugin.DragonRidersLogger.LogWarning($"Peer ({rpc.m_socket.GetHostName()}) has an incompatible version, refusing it");
+				rpc.Invoke("Error", (int)ZNet.ConnectionStatus.ErrorVersion);
+				return;
+			}
+
+			if (!ZNet.instance.IsServer()) return;
+			DragonRidersPlugin.DragonRidersLogger.LogInfo($"Adding peer ({rpc.m_socket.GetHostName()}) to validated list");
+			ValidatedPeers.Add(rpc);
+		}
+	}
 
     [HarmonyPatch(typeof(FejdStartup), nameof(FejdStartup.ShowConnectError))]
     public class ShowConnectionError

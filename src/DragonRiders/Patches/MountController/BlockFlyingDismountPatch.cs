@@ -1,4 +1,3 @@
-using AuroraModFix;
 using HarmonyLib;
 using UnityEngine;
 

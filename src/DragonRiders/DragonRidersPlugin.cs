@@ -1054,12 +1054,12 @@ namespace DragonRiders
             {
                 var list = new List<string>
                 {
-                        "DModer_Ygg1", "DModer_Ygg2(Clone)", "DModer_Ygg3", "dragon_ygg2_blue", "dragon_ygg3_blue", "dragon_ygg2_fire", "dragon_ygg3_fire"
+                        "DModer_Ygg1", "DModer_Ygg2", "DModer_Ygg3", "dragon_ygg2_blue", "dragon_ygg3_blue", "dragon_ygg2_fire", "dragon_ygg3_fire"
                 };
 
                 var followTarget = __instance.GetFollowTarget();
                 if (!followTarget) return;
-                if (!list.Contains(__instance.gameObject.name)) return;
+                if (!list.Contains(Utils.GetPrefabName(__instance.gameObject))) return;
                 var humanoid = __instance.m_character;
                 if (!humanoid.m_flying || __instance.m_tamable.m_saddle.HaveValidUser()) return;
                 var num = Vector3.Distance(followTarget.transform.position, __instance.transform.position);

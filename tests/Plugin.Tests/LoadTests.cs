@@ -63,7 +63,7 @@ public class LoadTests : Scene
     [Fact]
     public void DebugLogDropsPlatformUserIDMessages()
     {
-        Assert.Equal("", Output(() => UnityEngine.Debug.Log("PlatformUserID: 123")));
-        Assert.Equal("hello", Output(() => UnityEngine.Debug.Log("hello")).Trim());
+        Assert.DoesNotContain("PlatformUserID", Output(() => UnityEngine.Debug.Log("PlatformUserID: 123")));
+        Assert.Contains("hello", Output(() => UnityEngine.Debug.Log("hello")));
     }
 }

@@ -36,7 +36,7 @@ public class ContentTests : Scene
         Assert.Equal("Bone Saddle", Localization.instance.Localize("Saddle_DBone_Ygg"));
         Assert.Equal("Advanced Saddle made of Bones and High quality materials", Localization.instance.Localize("Saddle_DBone_Ygg_description"));
 
-        var dragon = ZNetScene.instance.GetPrefab("DModer_Ygg2");
+        var dragon = ZNetScene.instance.GetPrefab("DModer_Ygg3");
         Assert.NotNull(dragon.GetComponent<Tameable>());
         Assert.Equal(new[] { "LoxMeat", "CookedLoxMeat", "SerpentMeat" }, dragon.GetComponent<MonsterAI>().m_consumeItems.Select(i => i.name));
 

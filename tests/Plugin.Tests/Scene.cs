@@ -32,7 +32,7 @@ public abstract class Scene : IDisposable
         Plugin = (DragonRidersPlugin)Chainloader.Plugins.Single();
         new Harmony("tests").Patch(AccessTools.Method(typeof(ZNetView), nameof(ZNetView.InvokeRPC)), new HarmonyMethod(typeof(Scene), nameof(Record)));
 
-        foreach (var name in new[] { "DModer_Ygg", "DModer_Ygg2", "dragon_ygg0_blue" })
+        foreach (var name in new[] { "DModer_Ygg", "DModer_Ygg3", "dragon_ygg0_blue" })
         {
             var dragon = Bundle.LoadAsset<GameObject>(name);
             dragon.AddComponent<ZNetView>();

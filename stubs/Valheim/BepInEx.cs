@@ -113,11 +113,9 @@ namespace BepInEx.Configuration
     {
         internal ConfigEntry(string section, string key, T defaultValue, ConfigDescription description) : base(section, key, description)
         {
-            DefaultValue = defaultValue;
             Value = defaultValue;
         }
 
-        public T DefaultValue { get; }
         public T Value { get; set; }
 
         public override object BoxedValue

@@ -227,8 +227,6 @@ namespace UnityEngine
             var d = a - b;
             return MathF.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
         }
-
-        public override string ToString() => $"({x}, {y}, {z})";
     }
 
     public struct Quaternion

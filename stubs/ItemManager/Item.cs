@@ -73,9 +73,9 @@ namespace ItemManager
             foreach (var item in registeredItems.Where(i => !objectDB.m_items.Contains(i.Prefab)))
             {
                 objectDB.m_items.Add(item.Prefab);
-                var shared = item.Prefab.GetComponent<ItemDrop>().m_itemData.m_shared;
-                Localization.instance.AddWord(shared.m_name.TrimStart('$'), item.Name.EnglishText ?? "");
-                Localization.instance.AddWord(shared.m_name.TrimStart('$') + "_description", item.Description.EnglishText ?? "");
+                var key = item.Prefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_name.TrimStart('$');
+                Localization.instance.AddWord(key, item.Name.EnglishText ?? "");
+                Localization.instance.AddWord(key + "_description", item.Description.EnglishText ?? "");
             }
             foreach (var item in registeredItems)
             {

@@ -217,9 +217,9 @@ namespace BepInEx.Bootstrap
         {
             ManagerObject = new GameObject("BepInEx_Manager");
             foreach (var file in Directory.GetFiles(Paths.PluginPath, "*.dll", SearchOption.AllDirectories))
-            foreach (var type in Assembly.LoadFrom(file).GetTypes().Where(t => t.IsSubclassOf(typeof(BaseUnityPlugin)) && t.GetCustomAttribute<BepInPlugin>() != null))
+            foreach (var (type, info) in Assembly.LoadFrom(file).GetTypes().Where(t => t.IsSubclassOf(typeof(BaseUnityPlugin)))
+                         .Select(t => (t, t.GetCustomAttribute<BepInPlugin>())).Where(plugin => plugin.Item2 != null))
             {
-                var info = type.GetCustomAttribute<BepInPlugin>();
                 Console.WriteLine($"[Info   :   BepInEx] Loading [{info.Name} {info.Version}]");
                 try
                 {

@@ -294,10 +294,10 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object
         {
-            if (!m_assets.TryGetValue(name, out var asset))
-                m_assets[name] = asset = typeof(T) == typeof(GameObject) ? new GameObject(name, true) : (Object)Activator.CreateInstance<T>();
+            if (m_assets.TryGetValue(name, out var asset)) return asset as T;
+            asset = typeof(T) == typeof(GameObject) ? new GameObject(name, true) : (Object)Activator.CreateInstance<T>();
             asset.name = name;
-            return asset as T;
+            return (T)(m_assets[name] = asset);
         }
     }
 }

@@ -934,9 +934,9 @@ namespace DragonRiders
                 var prefab3 = ObjectDB.instance.GetItemPrefab("LeatherScraps");
                 if (item.m_shared.m_name.ToLower().Contains("snowboar_item_ygg"))
                 {
-                    var flag1 = inventory.AddItem(prefab1, 0);
+                    var flag1 = inventory.AddItem(prefab1, 1);
                     var flag2 = inventory.AddItem(prefab2, 2);
-                    var flag3 = inventory.AddItem(prefab3, 0);
+                    var flag3 = inventory.AddItem(prefab3, 1);
                     if (flag1 || flag2 || flag3)
                     {
                         __instance.ShowPickupMessage(prefab1.GetComponent<ItemDrop>().m_itemData,
@@ -945,6 +945,7 @@ namespace DragonRiders
                             2);
                         __instance.ShowPickupMessage(prefab3.GetComponent<ItemDrop>().m_itemData,
                             1);
+                        inventory.RemoveOneItem(item);
                     }
                     else
                     {
@@ -952,7 +953,6 @@ namespace DragonRiders
                     }
                     UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("sfx_blob_jump"),
                     __instance.GetHeadPoint(), Quaternion.identity);
-                    inventory.RemoveOneItem(item);
                 }
             }
             private static void Set2(Humanoid __instance, Inventory inventory, ItemDrop.ItemData item)
@@ -974,6 +974,7 @@ namespace DragonRiders
                             1);
                         __instance.ShowPickupMessage(prefab3.GetComponent<ItemDrop>().m_itemData,
                             5);
+                        inventory.RemoveOneItem(item);
                     }
                     else
                     {
@@ -981,7 +982,6 @@ namespace DragonRiders
                     }
                     UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("sfx_chest_open"),
                         __instance.GetHeadPoint(), Quaternion.identity);
-                    inventory.RemoveOneItem(item);
                 }
             }
 
@@ -1004,6 +1004,7 @@ namespace DragonRiders
                             1);
                         __instance.ShowPickupMessage(prefab3.GetComponent<ItemDrop>().m_itemData,
                             5);
+                        inventory.RemoveOneItem(item);
                     }
                     else
                     {
@@ -1011,7 +1012,6 @@ namespace DragonRiders
                     }
                     UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("sfx_chest_open"),
                     __instance.GetHeadPoint(), Quaternion.identity);
-                    inventory.RemoveOneItem(item);
                 }
             }
 
@@ -1034,6 +1034,7 @@ namespace DragonRiders
                             1);
                         __instance.ShowPickupMessage(prefab3.GetComponent<ItemDrop>().m_itemData,
                             5);
+                        inventory.RemoveOneItem(item);
                     }
                     else
                     {
@@ -1041,7 +1042,6 @@ namespace DragonRiders
                     }
                     UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("sfx_chest_open"),
                     __instance.GetHeadPoint(), Quaternion.identity);
-                    inventory.RemoveOneItem(item);
                 }
             }
         }

@@ -92,6 +92,7 @@ public class RidingTests : Scene
         rider.m_nview.InvokeRPC(ZNetView.Everybody, "DR_ApplyRidingController");
         Assert.Same(original, AnimatorOf(rider).runtimeAnimatorController);
 
+        Mount("DModer_Ygg", 4f);
         Mount("DModer_Ygg3", 3f);
         rider.m_nview.InvokeRPC(ZNetView.Everybody, "DR_ApplyRidingController");
         Assert.Same(Riding, Clip(rider, "idle"));

@@ -105,14 +105,14 @@ public class SaddleBagTests : Scene
     }
 
     [Fact]
-    public void ALootBoxWithNoRoomIsStillUsedUp()
+    public void ALootBoxWithNoRoomIsKept()
     {
         var player = NewPlayer(1);
         var full = new Inventory("Full", null, 1, 1);
         var box = Box(full);
         player.UseItem(full, box, true);
         Assert.Equal(new[] { "$msg_noroom" }, Messages(Center));
-        Assert.Equal(1, box.m_stack);
+        Assert.Equal(2, box.m_stack);
         Assert.Single(full.GetAllItems());
     }
 

@@ -239,6 +239,8 @@ namespace DragonRiders.Behaviors
 
             // Find their mount and apply animation
             var allSaddles = UnityEngine.Object.FindObjectsByType<Sadle>(FindObjectsSortMode.None);
+            Sadle mount = null;
+            var nearest = 5f;
             foreach (var saddle in allSaddles)
             {
                 if (saddle == null || saddle.m_character == null)
@@ -248,13 +250,14 @@ namespace DragonRiders.Behaviors
                 
                 var distance = Vector3.Distance(player.transform.position, saddle.transform.position);
 
-                // If within riding distance (player is on this creature)
-                if (distance < 5f)
+                // The nearest saddle within riding distance is the one the player sits on
+                if (distance < nearest)
                 {
-                    RidingAnimation.ApplyCustomAnimationController(saddle.m_character.gameObject, player);
-                    break;
+                    mount = saddle;
+                    nearest = distance;
                 }
             }
+            if (mount != null) RidingAnimation.ApplyCustomAnimationController(mount.m_character.gameObject, player);
         }
         
         private static void RPC_RestoreRidingController(long sender)

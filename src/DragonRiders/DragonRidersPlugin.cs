@@ -63,27 +63,22 @@ namespace DragonRiders
             {
                 __instance.m_nview.Register<ZDOID, bool>("DragonFollow", delegate(long _, ZDOID id, bool tf)
                 {
-                    bool flag = !isdragon(((UnityEngine.Object)__instance).name.Replace("(Clone)", string.Empty));
-                    if (!flag)
+                    if (isdragon(__instance.name.Replace("(Clone)", string.Empty)))
                     {
                         Player player = __instance.GetPlayer(id);
-                        bool flag2 = (UnityEngine.Object)(object)player == (UnityEngine.Object)null;
-                        if (!flag2 && CanCommand(player, __instance))
+                        if (player != null && CanCommand(player, __instance))
                         {
-                            bool flag3 = tf;
-                            if (flag3)
+                            if (tf)
                             {
                                 __instance.m_monsterAI.ResetPatrolPoint();
-                                __instance.m_monsterAI.SetFollowTarget(((Component)player).gameObject);
-                                bool flag4 = !__instance.m_nview.IsOwner();
-                                if (!flag4) __instance.m_nview.GetZDO().Set("follow", player.GetPlayerName());
+                                __instance.m_monsterAI.SetFollowTarget(player.gameObject);
+                                if (__instance.m_nview.IsOwner()) __instance.m_nview.GetZDO().Set("follow", player.GetPlayerName());
                             }
                             else
                             {
                                 __instance.m_monsterAI.ResetPatrolPoint();
                                 __instance.m_monsterAI.SetFollowTarget(null);
-                                bool flag5 = !__instance.m_nview.IsOwner();
-                                if (!flag5) __instance.m_nview.GetZDO().Set("follow", "");
+                                if (__instance.m_nview.IsOwner()) __instance.m_nview.GetZDO().Set("follow", "");
                             }
                         }
                     }
@@ -109,20 +104,18 @@ namespace DragonRiders
             private static void Prefix(Humanoid __instance, bool secondaryAttack)
             {
                 ItemDrop.ItemData currentWeapon = __instance.GetCurrentWeapon();
-                if (currentWeapon == null ||
-                    (UnityEngine.Object)(object)__instance != (UnityEngine.Object)(object)Player.m_localPlayer) return;
+                if (currentWeapon == null || __instance != Player.m_localPlayer) return;
 
                 if (currentWeapon.m_dropPrefab?.name != "BeastHorn_Caller_Ygg") return;
                 string text = secondaryAttack ? "Release the Beasts" : "Call of the Beasts!";
                 MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, text);
 
-                List<Character> list = Character.GetAllCharacters().Where((Character x) =>
-                    LIST.Contains(Utils.GetPrefabName(((Component)x).gameObject)) &&
-                    !(Vector3.Distance(((Component)x).transform.position,
-                        ((Component)Player.m_localPlayer).transform.position) >
+                List<Character> list = Character.GetAllCharacters().Where(x =>
+                    LIST.Contains(Utils.GetPrefabName(x.gameObject)) &&
+                    !(Vector3.Distance(x.transform.position, Player.m_localPlayer.transform.position) >
                       200f)).ToList();
                 foreach (Character item in list) {
-                    if (((Component)item).GetComponent<Tameable>().m_commandable)
+                    if (item.GetComponent<Tameable>().m_commandable)
                         item.m_nview.InvokeRPC(ZNetView.Everybody, "DragonFollow",
                             Player.m_localPlayer.GetZDOID(), !secondaryAttack);
                 }
@@ -905,7 +898,7 @@ namespace DragonRiders
             public static void Postfix(MonsterAI __instance)
             {
                 var humanoid = __instance.GetComponent<Humanoid>();
-                (humanoid).m_onDeath += () => { DropMeStuff(__instance); };
+                humanoid.m_onDeath += () => { DropMeStuff(__instance); };
             }
         }
         #endregion

@@ -153,16 +153,16 @@ namespace DragonRiders
             var ItemTrophyDrgSmauger = new Item("driders", "TrophySmauger_Ygg","assets");
             ItemTrophyDrgSmauger.Name.English("Smauger Trophy");
 
-            var ItemDrKp5ggDrgEssence = new Item("driders", "Dragon_Essence_Ygg","assets");
-            ItemDrKp5ggDrgEssence.Name.English("Dragon Essence");
-            ItemDrKp5ggDrgEssence.Description.English("A Spiritual Energy seems to be trapped inside of the crystal.");
-            ItemDrKp5ggDrgEssence.Crafting.Add(CraftingTable.ArtisanTable, 0);
-            ItemDrKp5ggDrgEssence.RequiredItems.Add("FreezeGland", 100);
-            ItemDrKp5ggDrgEssence.RequiredItems.Add("Spirit_Crystal_Ygg", 30);
-            ItemDrKp5ggDrgEssence.RequiredItems.Add("TrophyDragonQueen", 1);
-            ItemDrKp5ggDrgEssence.RequiredItems.Add("TrophySGolem", 1);
+            var ItemDrgEssence = new Item("driders", "Dragon_Essence_Ygg","assets");
+            ItemDrgEssence.Name.English("Dragon Essence");
+            ItemDrgEssence.Description.English("A Spiritual Energy seems to be trapped inside of the crystal.");
+            ItemDrgEssence.Crafting.Add(CraftingTable.ArtisanTable, 0);
+            ItemDrgEssence.RequiredItems.Add("FreezeGland", 100);
+            ItemDrgEssence.RequiredItems.Add("Spirit_Crystal_Ygg", 30);
+            ItemDrgEssence.RequiredItems.Add("TrophyDragonQueen", 1);
+            ItemDrgEssence.RequiredItems.Add("TrophySGolem", 1);
 
-            ItemDrKp5ggDrgEssence.CraftAmount = 1;
+            ItemDrgEssence.CraftAmount = 1;
 
             var ItemDrgScale = new Item("driders", "DragonScale_Ygg","assets");
             ItemDrgScale.Name.English("Dragon Scale");
@@ -192,15 +192,15 @@ namespace DragonRiders
             #endregion
 
             #region Möder Lineage
-            var ItemDogModer = new Item("driders", "Degg_Moder_Ygg","assets");
-            ItemDogModer.Name.English("Möder's Egg");
-            ItemDogModer.Description.English("A Mountain Dragon Egg. Möder Lineage.");
-            ItemDogModer.Crafting.Add(CraftingTable.ArtisanTable, 0);
-            ItemDogModer.RequiredItems.Add("DragonEgg", 1);
-            ItemDogModer.RequiredItems.Add("DragonTear", 1);
-            ItemDogModer.RequiredItems.Add("DragonsHeart_Ygg", 1);
-            ItemDogModer.RequiredItems.Add("Dragon_Essence_Ygg", 1);
-            ItemDogModer.CraftAmount = 1;
+            var ItemDeggModer = new Item("driders", "Degg_Moder_Ygg","assets");
+            ItemDeggModer.Name.English("Möder's Egg");
+            ItemDeggModer.Description.English("A Mountain Dragon Egg. Möder Lineage.");
+            ItemDeggModer.Crafting.Add(CraftingTable.ArtisanTable, 0);
+            ItemDeggModer.RequiredItems.Add("DragonEgg", 1);
+            ItemDeggModer.RequiredItems.Add("DragonTear", 1);
+            ItemDeggModer.RequiredItems.Add("DragonsHeart_Ygg", 1);
+            ItemDeggModer.RequiredItems.Add("Dragon_Essence_Ygg", 1);
+            ItemDeggModer.CraftAmount = 1;
 
             var Dmoderygg = new Creature("driders", "DModer_Ygg","assets")
             {
@@ -240,15 +240,15 @@ namespace DragonRiders
             #endregion
 
             #region Fire Lineage
-            var ItemDogFire = new Item("driders", "Degg_Fire_Ygg","assets");
-            ItemDogFire.Name.English("Smauger's Egg");
-            ItemDogFire.Description.English("Scorchedtail Fire Dragon Egg. Smauger's Lineage");
-            ItemDogFire.Crafting.Add(CraftingTable.ArtisanTable, 0);
-            ItemDogFire.RequiredItems.Add("Degg_Moder_Ygg", 1);
-            ItemDogFire.RequiredItems.Add("TrophySeekerQueen", 1);
-            ItemDogFire.RequiredItems.Add("GemstoneRed", 1);
-            ItemDogFire.RequiredItems.Add("SurtlingCore", 50);
-            ItemDogFire.CraftAmount = 1;
+            var ItemDeggFire = new Item("driders", "Degg_Fire_Ygg","assets");
+            ItemDeggFire.Name.English("Smauger's Egg");
+            ItemDeggFire.Description.English("Scorchedtail Fire Dragon Egg. Smauger's Lineage");
+            ItemDeggFire.Crafting.Add(CraftingTable.ArtisanTable, 0);
+            ItemDeggFire.RequiredItems.Add("Degg_Moder_Ygg", 1);
+            ItemDeggFire.RequiredItems.Add("TrophySeekerQueen", 1);
+            ItemDeggFire.RequiredItems.Add("GemstoneRed", 1);
+            ItemDeggFire.RequiredItems.Add("SurtlingCore", 50);
+            ItemDeggFire.CraftAmount = 1;
 
             var DfireyggTameL1 = new Creature("driders", "dragon_ygg0_fire","assets")
             {
@@ -282,14 +282,14 @@ namespace DragonRiders
             
             #endregion
             #region Thunder Lineage
-            var ItemDogBlue = new Item("driders", "Degg_Blue_Ygg","assets");
-            ItemDogBlue.Name.English("Grimthor's Egg");
-            ItemDogBlue.Description.English("Thunderjaw Lightning Dragon Egg. Grimthor's Lineage");
-            ItemDogBlue.Crafting.Add(CraftingTable.ArtisanTable, 0);
-            ItemDogBlue.RequiredItems.Add("Degg_Fire_Ygg", 1);
-            ItemDogBlue.RequiredItems.Add("TrophyEikthyr", 1);
-            ItemDogBlue.RequiredItems.Add("Thunderstone", 50);
-            ItemDogBlue.CraftAmount = 1;
+            var ItemDeggBlue = new Item("driders", "Degg_Blue_Ygg","assets");
+            ItemDeggBlue.Name.English("Grimthor's Egg");
+            ItemDeggBlue.Description.English("Thunderjaw Lightning Dragon Egg. Grimthor's Lineage");
+            ItemDeggBlue.Crafting.Add(CraftingTable.ArtisanTable, 0);
+            ItemDeggBlue.RequiredItems.Add("Degg_Fire_Ygg", 1);
+            ItemDeggBlue.RequiredItems.Add("TrophyEikthyr", 1);
+            ItemDeggBlue.RequiredItems.Add("Thunderstone", 50);
+            ItemDeggBlue.CraftAmount = 1;
 
             var DblueyggTameL1 = new Creature("driders", "dragon_ygg0_blue","assets")
             {
@@ -327,15 +327,15 @@ namespace DragonRiders
             #region HornTail Lineage
 
             #region Fury Horntail
-            var ItemDogHorntail = new Item("driders", "Degg_Horntail_Ygg","assets");
-            ItemDogHorntail.Name.English("Horntail Egg");
-            ItemDogHorntail.Description.English("A Horntail Dragon Egg.");
-            ItemDogHorntail.Crafting.Add(CraftingTable.ArtisanTable, 0);
-            ItemDogHorntail.RequiredItems.Add("Degg_Moder_Ygg", 1);
-            ItemDogHorntail.RequiredItems.Add("TrophyGoblinKing", 1);
-            ItemDogHorntail.RequiredItems.Add("Tar", 100);
-            ItemDogHorntail.RequiredItems.Add("Needle", 100);
-            ItemDogHorntail.CraftAmount = 1;
+            var ItemDeggHorntail = new Item("driders", "Degg_Horntail_Ygg","assets");
+            ItemDeggHorntail.Name.English("Horntail Egg");
+            ItemDeggHorntail.Description.English("A Horntail Dragon Egg.");
+            ItemDeggHorntail.Crafting.Add(CraftingTable.ArtisanTable, 0);
+            ItemDeggHorntail.RequiredItems.Add("Degg_Moder_Ygg", 1);
+            ItemDeggHorntail.RequiredItems.Add("TrophyGoblinKing", 1);
+            ItemDeggHorntail.RequiredItems.Add("Tar", 100);
+            ItemDeggHorntail.RequiredItems.Add("Needle", 100);
+            ItemDeggHorntail.CraftAmount = 1;
 
             var DHorntailTameL1 = new Creature("driders", "Dragon_Horntail_Ygg","assets")
             {
@@ -759,7 +759,7 @@ namespace DragonRiders
 
         #region ZNet
         [HarmonyPatch(typeof(ZNetScene), "Awake")]
-        public static class ZNetScene_Awake_Path
+        public static class ZNetScene_Awake_Patch
         {
             public static bool hasSpawned;
 
@@ -827,7 +827,7 @@ namespace DragonRiders
 
         #region SaddleStuff
         [HarmonyPatch(typeof(Growup), nameof(Growup.GrowUpdate))]
-        public static class Growup_GrowUpdate_Path
+        public static class Growup_GrowUpdate_Patch
         {
             [HarmonyPrefix]
             public static void Prefix(Growup __instance)
@@ -892,7 +892,7 @@ namespace DragonRiders
         #endregion
         #region AI_UPDATE
         [HarmonyPatch(typeof(MonsterAI), nameof(MonsterAI.Awake))]
-        public static class MonsterAi_Awake_Path
+        public static class MonsterAi_Awake_Patch
         {
             [HarmonyPostfix]
             public static void Postfix(MonsterAI __instance)
@@ -1053,13 +1053,13 @@ namespace DragonRiders
                 var followTarget = __instance.GetFollowTarget();
                 if (!followTarget) return;
                 if (!list.Contains(Utils.GetPrefabName(__instance.gameObject))) return;
-                var humanoid = __instance.m_character;
-                if (!humanoid.m_flying || __instance.m_tamable.m_saddle.HaveValidUser()) return;
-                var num = Vector3.Distance(followTarget.transform.position, __instance.transform.position);
+                var character = __instance.m_character;
+                if (!character.m_flying || __instance.m_tamable.m_saddle.HaveValidUser()) return;
+                var distance = Vector3.Distance(followTarget.transform.position, __instance.transform.position);
 
 
-                if (num < 5f) {
-                    humanoid.m_flying = false;
+                if (distance < 5f) {
+                    character.m_flying = false;
                 }
             }
         }

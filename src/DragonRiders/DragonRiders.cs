@@ -22,13 +22,13 @@ namespace DragonRiders
 		/// </summary>
 		private static void Prefix(ZNetPeer peer, ref ZNet __instance)
 		{
-			DragonRidersPlugin.DragonRidersLogger.LogDebug($"Registering version RPC handler");
-			peer.m_rpc.Register<ZPackage>("DragonRiders_VersionCheck", new Action<ZRpc, ZPackage>(RpcHandlers.RPC_DragonRiders_Version));
+			DragonRidersPlugin.DragonRidersLogger.LogDebug("Registering version RPC handler");
+			peer.m_rpc.Register<ZPackage>("DragonRiders_VersionCheck", RpcHandlers.RPC_DragonRiders_Version);
             DragonRidersPlugin.DragonRidersLogger.LogInfo("Invoking version check");
             ZPackage zpackage = new ZPackage();
             // This string is what the other side receives as this build's version.
-            zpackage.Write("2.1.8");
-            peer.m_rpc.Invoke("DragonRiders_VersionCheck", new object[] { zpackage });
+            zpackage.Write(DragonRidersPlugin.ModVersion);
+            peer.m_rpc.Invoke("DragonRiders_VersionCheck", zpackage);
         }
 	} 
 
